@@ -447,7 +447,7 @@ public class CADDecorImporter : MonoBehaviour
         // VR
 
         VRPlayerPrefab.transform.position = startPoint - offset;
-        VRPlayerPrefab.transform.rotation = Quaternion.Euler(0, startRotation.y, 0);
+        VRPlayerPrefab.transform.rotation = Quaternion.Euler(0, startRotation.eulerAngles.y, 0);
     }
 
     AnimationClip MakeAnimatorFromRawKeyframes(List<float[]> cameraAnimKeyframes)
@@ -1227,6 +1227,7 @@ public class CADDecorImporter : MonoBehaviour
 
         textProgress.text = "100.00%";
         progressBar.fillAmount = 1f;
+        StopwatchStop();
         loaderUI.FadeOut();
 
         if (XRDevice.isPresent && XRSettings.isDeviceActive)

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ChangableMaterial : MonoBehaviour
+{
+    public string layerName;
+}

@@ -1,0 +1,7 @@
+public enum ReflectionType
+{
+    None,
+    Mirror,
+    FlatReflection,
+    CubemapReflection
+}
