@@ -278,6 +278,7 @@ public class CADDecorImporter : MonoBehaviour
                 // Files without the 'd' marker begin directly with the start point. Rewinding lets
                 // that first byte be read again as part of the x float.
                 binaryStream.BaseStream.Position = 0;
+                fileFormatVersion = 0;
             }
 
             // A newer file format only raises the notice. Parsing goes on with the layout this
@@ -458,7 +459,7 @@ public class CADDecorImporter : MonoBehaviour
         cameraAnimKeyframes.RemoveAt(0);
         float refTicks = cameraAnimKeyframes[0][7];
 
-        float prevTicks = 0;
+        float prevTicks = refTicks;
         List<float[]> reducedFPS = new List<float[]>();
         reducedFPS.Add(cameraAnimKeyframes[0]);
         // Ticks become seconds relative to the first kept frame. For example, with refTicks 2000,
@@ -755,8 +756,8 @@ public class CADDecorImporter : MonoBehaviour
             // name.
             if (i > 0)
             {
-                // Object names must stay plain unsigned numbers, because ReadColorSets and
-                // AssignMaterialsToObjects parse them back with uint.Parse.
+                // Object names must stay plain unsigned numbers, because AssignMaterialsToObjects
+                // parses them back with uint.Parse.
                 newgameObjectContaining.name = (MaterialData.objectIDHashes[0] + (uint)i + (uint)objectsCount).ToString();
                     MaterialData.objectIDHashes.Add(MaterialData.objectIDHashes[0] + (uint)i + (uint)objectsCount);
             }
@@ -900,11 +901,14 @@ public class CADDecorImporter : MonoBehaviour
                     int colID = binaryStream.ReadInt32();
                     binPosition += 4;
                     // Exactly one int32 is read per object for every colour set, even when the
-                    // object has no colour-set entry. This keeps the stream aligned.
-                    uint key = uint.Parse(SceneContainer.instance.objectsInScene[j].name);
-                    if (MaterialsManager.instance.colorSets.ContainsKey(key))
+                    // object has no colour-set entry. This keeps the stream aligned. The id goes
+                    // to each of the object's sub-meshes.
+                    foreach (uint key in MaterialsManager.instance.materialsDataContainer[j].objectIDHashes)
                     {
-                        MaterialsManager.instance.colorSets[key][1] = colID;
+                        if (MaterialsManager.instance.colorSets.ContainsKey(key))
+                        {
+                            MaterialsManager.instance.colorSets[key][1] = colID;
+                        }
                     }
                 }
 

@@ -122,4 +122,93 @@ public class ImporterTests
         cpv.version = 5;
         Assert.Contains("New file format notice: shown", Run(cpv.Save()));
     }
+
+    [Fact]
+    public void ReflectorsGetTheirKindAndObjectsTheirLayer()
+    {
+        Cpv cpv = new Cpv();
+        cpv.objects.Add(new Cpv.Obj { hash = 1, reflection = 255, flatVertical = 1, quads = { Cpv.Quad(0, 0, 0, 3, true) } });
+        cpv.objects.Add(new Cpv.Obj { hash = 2, reflection = 100, quads = { Cpv.Quad(0, 0, 5, 4, false) } });
+        cpv.objects.Add(new Cpv.Obj { hash = 3, reflection = 100, quads = { Cpv.Quad(10, 0, 10, 0.5f, false) } });
+        cpv.objects.Add(new Cpv.Obj { hash = 4, reflection = 100, quads = { Cpv.Quad(10.5f, 0, 10, 0.5f, false) } });
+        cpv.objects.Add(new Cpv.Obj { hash = 5, reflection = 100, quads = { Cpv.Quad(20, 0, 20, 0.5f, false) } });
+        cpv.objects.Add(new Cpv.Obj { hash = 6, alpha = 128, collider = 0, quads = { Cpv.Quad(30, 0, 30, 1, false) } });
+        Run(cpv.Save());
+
+        Assert.Equal(("Mirror", 4), (Find("1").tag, Find("1").layer));
+        Assert.NotNull(Find("1").GetComponent<MirrorReflection>());
+        Assert.Equal("FlatReflection", Find("2").tag);
+        Assert.NotNull(Find("2").GetComponent<MirrorReflection>());
+        Assert.Equal(new[] { "3", "4" }, Find("CUBEMAP_3").GetComponent<ReflectionTextureTransport>().meshObjects.Select(o => o.name));
+        Assert.Equal(new[] { "5" }, Find("CUBEMAP_5").GetComponent<ReflectionTextureTransport>().meshObjects.Select(o => o.name));
+        Assert.Equal(2, SceneContainer.instance.reflectionRoot.transform.childCount);
+        Texture cube = Find("3").GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_Cube");
+        Assert.True(cube is Cubemap);
+        Assert.Same(cube, Find("4").GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_Cube"));
+        Assert.NotSame(cube, Find("5").GetComponent<MeshRenderer>().sharedMaterial.GetTexture("_Cube"));
+
+        Material transparent = Find("6").GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal(("Untagged", 8, "Standard Transparent"), (Find("6").tag, Find("6").layer, transparent.shader.name));
+        Assert.Null(Find("6").GetComponent<MirrorReflection>());
+        Assert.Equal((3f, 0, 3000, true), (transparent.GetFloat("_Mode"), transparent.GetInt("_ZWrite"), transparent.renderQueue, transparent.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON")));
+        Material opaque = Find("3").GetComponent<MeshRenderer>().sharedMaterial;
+        Assert.Equal((0f, 1, -1, false), (opaque.GetFloat("_Mode"), opaque.GetInt("_ZWrite"), opaque.renderQueue, opaque.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON")));
+        Assert.Equal(5 * 2, NavMesh.CalculateTriangulation().indices.Length / 3);
+    }
+
+    [Fact]
+    public void FileWithoutMarkerIsReadFromItsFirstByte()
+    {
+        Run(Scene().Save());
+        Cpv old = Scene();
+        old.version = 0;
+        Log(() =>
+        {
+            CADDecorImporter.instance.LoadDroppedFile(old.Save());
+            Scene0.Run();
+        });
+        Assert.Equal(3, SceneContainer.instance.objectsInScene.Count);
+        Assert.Equal(8, Find("200").layer);
+        Assert.Equal(0f, Find("200").GetComponent<MeshRenderer>().sharedMaterial.GetFloat("_GIContrast"));
+    }
+
+    [Fact]
+    public void BadCountStopsTheBuildAndTheHostGoesOn()
+    {
+        foreach (int count in new[] { -1, 1000 })
+        {
+            byte[] bytes = Scene().Bytes();
+            BitConverter.GetBytes(count).CopyTo(bytes, 1 + 4 + 6 * 4);
+            string output = Run(Cpv.Save(bytes));
+            Assert.Contains("InvalidDataException", output);
+            Assert.Empty(SceneContainer.instance.objectsInScene);
+        }
+    }
+
+    [Fact]
+    public void CameraPathsAreCutAtMarkersAndThinned()
+    {
+        Cpv cpv = Scene();
+        cpv.keyframes.Clear();
+        cpv.keyframes.AddRange(new[] { Key(0), Key(1000, 1), Key(2000, 2), Key(2600, 3), Key(3000, 4), Key(3100), Key(0), Key(500, 5), Key(2500, 6), Key(2600), Key(0) });
+        Run(cpv.Save());
+        AnimationClip[] clips = SceneContainer.instance.camAnimClips;
+        Assert.Equal(3, clips.Length);
+        Keyframe[] first = clips[0].curves["localPosition.x"].keys;
+        Assert.Equal(new[] { 0, 1.6, 2 }, first.Select(k => Math.Round(k.time, 3)));
+        Assert.Equal(new[] { 1f, 3, 4 }, first.Select(k => k.value));
+        Assert.Equal(new[] { 0, 2.0 }, clips[1].curves["localPosition.x"].keys.Select(k => Math.Round(k.time, 3)));
+        Assert.Null(clips[2]);
+        Assert.True(SceneContainer.instance.cameraAnimation.IsPlaying("pathAnimation_0"));
+    }
+
+    [Fact]
+    public void ColourSetIdsReachEachObjectAndItsSubMeshes()
+    {
+        Run(Scene().Save());
+        var colorSets = MaterialsManager.instance.colorSets;
+        Assert.Equal(new[] { 1, 7 }, colorSets[100]);
+        Assert.Equal(new[] { 1, 7 }, colorSets[103]);
+        Assert.Equal(new[] { 1, 8 }, colorSets[200]);
+    }
 }

@@ -99,7 +99,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) => SetFloat(name, value);
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => properties[name] = value;
-        public Color GetColor(string name) => properties.GetValueOrDefault(name) is Color c ? c : default;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
