@@ -125,7 +125,7 @@ public class CADDecorImporter : MonoBehaviour
         Debug.Log("Proces [" + processName + "] zajął " + ct + "s.");
 		Analytics.CustomEvent("Zbudowana Scena", new Dictionary<string, object>
 		{
-            {"trojkaty", triCount },
+            {"trojkaty", sceneTrisCount },
             {"obiekty", objectsCount },
             {"tekstury", SceneContainer.instance.importedTextures.Count }
 		});
@@ -187,6 +187,8 @@ public class CADDecorImporter : MonoBehaviour
         
         www = new WWW(path);
         yield return www;
+        if (www.error != null)
+            yield break;
         fs = www.bytes;
         www.Dispose();
         www = null;
@@ -206,6 +208,8 @@ public class CADDecorImporter : MonoBehaviour
 
         www = new WWW(path);
         yield return www;
+        if (www.error != null)
+            yield break;
         fs = www.bytes;
         www.Dispose();
         www = null;
@@ -339,7 +343,7 @@ public class CADDecorImporter : MonoBehaviour
                 foreach (var c in cameraAnimKeyframes)
                 {
                     // A keyframe with ticks of 0 marks the start of a new camera path. Paths are
-                    // cut between consecutive markers.
+                    // cut between consecutive markers; the last one runs to the end.
                     if (c[7] == 0)
                     {
                         queueIndexes.Add(idx);
@@ -351,12 +355,15 @@ public class CADDecorImporter : MonoBehaviour
                 List<float[]> cameraAnimKeyframesBuffor = new List<float[]>();
 
                 
-                for (int i = 0; i < queueIndexes.Count - 1; i++)
+                for (int i = 0; i < queueIndexes.Count; i++)
                 {
                     int startFrame = queueIndexes[i];
-                    int framesCount = queueIndexes[i + 1] - queueIndexes[i];
+                    int framesCount = (i + 1 < queueIndexes.Count ? queueIndexes[i + 1] : cameraAnimKeyframes.Count) - queueIndexes[i];
+                    // A marker with no frames after it gives no path; its slot stays empty.
+                    if (framesCount < 2)
+                        continue;
 
-                    cameraAnimKeyframesBuffor = cameraAnimKeyframes.GetRange(startFrame, framesCount - 1);
+                    cameraAnimKeyframesBuffor = cameraAnimKeyframes.GetRange(startFrame, framesCount);
                     SceneContainer.instance.camAnimClips[i] = MakeAnimatorFromRawKeyframes(cameraAnimKeyframesBuffor);
                     // Clips added to a legacy Animation component must be marked legacy, or
                     // AddClip rejects them.
@@ -907,7 +914,7 @@ public class CADDecorImporter : MonoBehaviour
                     {
                         if (MaterialsManager.instance.colorSets.ContainsKey(key))
                         {
-                            MaterialsManager.instance.colorSets[key][1] = colID;
+                            MaterialsManager.instance.colorSets[key].Add(colID);
                         }
                     }
                 }
@@ -920,6 +927,7 @@ public class CADDecorImporter : MonoBehaviour
     IEnumerator AssignMaterialsToObjects()
     {
         ReflectionType reflectionType = ReflectionType.None;
+        int currMaterial = 0;
 
         foreach (MaterialsManager.MaterialData element in MaterialsManager.instance.materialsDataContainer)
         {
@@ -1110,8 +1118,11 @@ public class CADDecorImporter : MonoBehaviour
                     }
 
                     newMaterial.EnableKeyword("_VERTEXCOLOR");
-                    newMaterial.SetTexture("_MainTex", SceneContainer.instance.importedTextures[element.matTextureAlbedoID]);
-                    newMaterial.GetTexture("_MainTex").name = (element.matTextureAlbedoID).ToString();
+                    if (SceneContainer.instance.importedTextures.ContainsKey(element.matTextureAlbedoID))
+                    {
+                        newMaterial.SetTexture("_MainTex", SceneContainer.instance.importedTextures[element.matTextureAlbedoID]);
+                        newMaterial.GetTexture("_MainTex").name = (element.matTextureAlbedoID).ToString();
+                    }
 
                     if (SceneContainer.instance.importedTextures.ContainsKey(element.matTextureNormalID))
                     {
@@ -1127,6 +1138,7 @@ public class CADDecorImporter : MonoBehaviour
 
                         Texture2D brightTexture = new Texture2D(newTexture.width, newTexture.height, TextureFormat.RGBA32, true);
                         Color[] pix = newTexture.GetPixels();
+                        Destroy(brightTexture);
 
                         newMaterial.SetTexture("_EmissionMap", newTexture);
                         newMaterial.GetTexture("_EmissionMap").name = element.matTextureLMapFrontID.ToString();
@@ -1164,7 +1176,7 @@ public class CADDecorImporter : MonoBehaviour
                     if (element.matAlphaAmount < 255) // transparent
                     {
                         newMaterial.SetFloat("_Mode", 3);
-                        newMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+                        newMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One);
                         newMaterial.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
                         newMaterial.SetInt("_ZWrite", 0);
                         newMaterial.DisableKeyword("_ALPHATEST_ON");
@@ -1197,13 +1209,14 @@ public class CADDecorImporter : MonoBehaviour
 
                 }
 
-                if (element.objectIDHashes[0] % 20 == 0)
+                if (currMaterial % 20 == 0)
                 {
-                    textProgress.text = (60 + (float)element.objectIDHashes[0] / MaterialsManager.instance.materialsDataContainer.Count * 20).ToString("0.00") + "%";
-                    progressBar.fillAmount = 0.6f + ((float)element.objectIDHashes[0] / MaterialsManager.instance.materialsDataContainer.Count * 0.2f);
+                    textProgress.text = (60 + (float)currMaterial / MaterialsManager.instance.materialsDataContainer.Count * 20).ToString("0.00") + "%";
+                    progressBar.fillAmount = 0.6f + ((float)currMaterial / MaterialsManager.instance.materialsDataContainer.Count * 0.2f);
                     yield return null;
                 }
             }
+            ++currMaterial;
         }
         textProgress.text = "80.00%";
         progressBar.fillAmount = 0.8f;

@@ -6,8 +6,8 @@ public class MaterialsManager : MonoBehaviour
     public static MaterialsManager instance;
 
     public List<MaterialData> materialsDataContainer = new List<MaterialData>();
-    // Object id -> { albedo texture id, colour-set id }.
-    public Dictionary<uint, int[]> colorSets = new Dictionary<uint, int[]>();
+    // Object id -> { albedo texture id, then its id in each colour set }.
+    public Dictionary<uint, List<int>> colorSets = new Dictionary<uint, List<int>>();
 
     public class MaterialData
     {
@@ -34,7 +34,7 @@ public class MaterialsManager : MonoBehaviour
         }
         if (colorSet)
         {
-            colorSets[data.objectIDHashes[data.objectIDHashes.Count - 1]] = new int[] { data.matTextureAlbedoID, data.matTextureAlbedoID };
+            colorSets[data.objectIDHashes[data.objectIDHashes.Count - 1]] = new List<int> { data.matTextureAlbedoID };
         }
     }
 }

@@ -54,14 +54,14 @@ public class ImporterTests
         Material material = Find("103").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.Equal((2, 1), (material.GetTexture("_MainTex").width, material.GetTexture("_MainTex").height));
         Assert.Equal(0.5f, material.GetFloat("_GIContrast"));
-        Assert.Equal(4f, container.camAnimClips[0].length, 3);
+        Assert.Equal(4.1f, container.camAnimClips[0].length, 3);
         Assert.True(container.fpsController.gameObject.activeSelf);
         Assert.Equal("(1.00, 0.50, 2.00)", container.fpsController.position.ToString());
         Assert.Equal(6, NavMesh.CalculateTriangulation().indices.Length / 3);
         Assert.Contains("Progress: \"100.00%\"", output);
         Assert.Contains("New file format notice: hidden", output);
         Assert.Contains("Proces [Budowanie Sceny]", output);
-        Assert.Contains("Analytics Zbudowana Scena: trojkaty=2, obiekty=2, tekstury=1", output);
+        Assert.Contains("Analytics Zbudowana Scena: trojkaty=6, obiekty=2, tekstury=1", output);
     }
 
     [Fact]
@@ -132,7 +132,7 @@ public class ImporterTests
         cpv.objects.Add(new Cpv.Obj { hash = 3, reflection = 100, quads = { Cpv.Quad(10, 0, 10, 0.5f, false) } });
         cpv.objects.Add(new Cpv.Obj { hash = 4, reflection = 100, quads = { Cpv.Quad(10.5f, 0, 10, 0.5f, false) } });
         cpv.objects.Add(new Cpv.Obj { hash = 5, reflection = 100, quads = { Cpv.Quad(20, 0, 20, 0.5f, false) } });
-        cpv.objects.Add(new Cpv.Obj { hash = 6, alpha = 128, collider = 0, quads = { Cpv.Quad(30, 0, 30, 1, false) } });
+        cpv.objects.Add(new Cpv.Obj { hash = 6, albedo = -1, alpha = 128, collider = 0, quads = { Cpv.Quad(30, 0, 30, 1, false) } });
         Run(cpv.Save());
 
         Assert.Equal(("Mirror", 4), (Find("1").tag, Find("1").layer));
@@ -150,6 +150,7 @@ public class ImporterTests
         Material transparent = Find("6").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.Equal(("Untagged", 8, "Standard Transparent"), (Find("6").tag, Find("6").layer, transparent.shader.name));
         Assert.Null(Find("6").GetComponent<MirrorReflection>());
+        Assert.Null(transparent.GetTexture("_MainTex"));
         Assert.Equal((3f, 0, 3000, true), (transparent.GetFloat("_Mode"), transparent.GetInt("_ZWrite"), transparent.renderQueue, transparent.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON")));
         Material opaque = Find("3").GetComponent<MeshRenderer>().sharedMaterial;
         Assert.Equal((0f, 1, -1, false), (opaque.GetFloat("_Mode"), opaque.GetInt("_ZWrite"), opaque.renderQueue, opaque.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON")));
@@ -190,25 +191,27 @@ public class ImporterTests
     {
         Cpv cpv = Scene();
         cpv.keyframes.Clear();
-        cpv.keyframes.AddRange(new[] { Key(0), Key(1000, 1), Key(2000, 2), Key(2600, 3), Key(3000, 4), Key(3100), Key(0), Key(500, 5), Key(2500, 6), Key(2600), Key(0) });
+        cpv.keyframes.AddRange(new[] { Key(0), Key(1000, 1), Key(2000, 2), Key(2600, 3), Key(3000, 4), Key(3100), Key(0), Key(0), Key(500, 5), Key(2500, 6), Key(2600) });
         Run(cpv.Save());
         AnimationClip[] clips = SceneContainer.instance.camAnimClips;
         Assert.Equal(3, clips.Length);
         Keyframe[] first = clips[0].curves["localPosition.x"].keys;
-        Assert.Equal(new[] { 0, 1.6, 2 }, first.Select(k => Math.Round(k.time, 3)));
-        Assert.Equal(new[] { 1f, 3, 4 }, first.Select(k => k.value));
-        Assert.Equal(new[] { 0, 2.0 }, clips[1].curves["localPosition.x"].keys.Select(k => Math.Round(k.time, 3)));
-        Assert.Null(clips[2]);
+        Assert.Equal(new[] { 0, 1.6, 2.1 }, first.Select(k => Math.Round(k.time, 3)));
+        Assert.Equal(new[] { 1f, 3, 0 }, first.Select(k => k.value));
+        Assert.Null(clips[1]);
+        Assert.Equal(new[] { 0, 2.0, 2.1 }, clips[2].curves["localPosition.x"].keys.Select(k => Math.Round(k.time, 3)));
         Assert.True(SceneContainer.instance.cameraAnimation.IsPlaying("pathAnimation_0"));
     }
 
     [Fact]
     public void ColourSetIdsReachEachObjectAndItsSubMeshes()
     {
-        Run(Scene().Save());
+        Cpv cpv = Scene();
+        cpv.colorSets.Add(new[] { 9, 10 });
+        Run(cpv.Save());
         var colorSets = MaterialsManager.instance.colorSets;
-        Assert.Equal(new[] { 1, 7 }, colorSets[100]);
-        Assert.Equal(new[] { 1, 7 }, colorSets[103]);
-        Assert.Equal(new[] { 1, 8 }, colorSets[200]);
+        Assert.Equal(new[] { 1, 7, 9 }, colorSets[100]);
+        Assert.Equal(new[] { 1, 7, 9 }, colorSets[103]);
+        Assert.Equal(new[] { 1, 8, 10 }, colorSets[200]);
     }
 }

@@ -192,7 +192,7 @@ namespace UnityEngine
                 if (coroutine.owner)
                     Resume(coroutine);
             }
-            foreach (MonoBehaviour behaviour in Live())
+            foreach (MonoBehaviour behaviour in Live().Where(b => b.started))
                 Call(behaviour, "LateUpdate");
             Object[] destroyed = toDestroy.ToArray();
             toDestroy.Clear();
