@@ -387,8 +387,8 @@ public class CADDecorImporter : MonoBehaviour
                 // 400 shows 20 + 0.25 × 20 = 25.00%.
                 if (currObject % 20 == 0)
                 {
-                    textProgress.text = (20 + (float)currObject / (float)objects * 20).ToString("0.00") + "%";
-                    progressBar.fillAmount = 0.2f + ((float)currObject / (float)objects * 0.2f);
+                    textProgress.text = (20 + (float)currObject / objects * 20).ToString("0.00") + "%";
+                    progressBar.fillAmount = 0.2f + ((float)currObject / objects * 0.2f);
                     yield return null;
                 }
                 ++currObject;
@@ -413,8 +413,8 @@ public class CADDecorImporter : MonoBehaviour
 
                 if (currObject % 20 == 0)
                 {
-                    textProgress.text = (40 + (float)currObject / (float)materialsCount * 20).ToString("0.00") + "%";
-                    progressBar.fillAmount = 0.4f + ((float)currObject / (float)materialsCount * 0.2f);
+                    textProgress.text = (40 + (float)currObject / materialsCount * 20).ToString("0.00") + "%";
+                    progressBar.fillAmount = 0.4f + ((float)currObject / materialsCount * 0.2f);
                     yield return null;
                 }
                 ++currObject;
@@ -1149,13 +1149,13 @@ public class CADDecorImporter : MonoBehaviour
 
                     if (newMaterial.GetTexture("_MainTex") == null)
                     {
-                        newMaterial.SetColor("_Color", (Color32)new Color32(element.matEmissionColor.r, element.matEmissionColor.g, element.matEmissionColor.b, (byte)element.matAlphaAmount));
+                        newMaterial.SetColor("_Color", new Color32(element.matEmissionColor.r, element.matEmissionColor.g, element.matEmissionColor.b, (byte)element.matAlphaAmount));
                     }
                     else
                     {
                         // With a texture present, the base colour is a fixed grey tint that keeps
                         // only the material's alpha.
-                        newMaterial.SetColor("_Color", (Color32)new Color32(160, 160, 160, (byte)element.matAlphaAmount));
+                        newMaterial.SetColor("_Color", new Color32(160, 160, 160, (byte)element.matAlphaAmount));
                     }
 
                     if(fileFormatVersion > 2)
