@@ -1041,8 +1041,7 @@ public class CADDecorImporter : MonoBehaviour
                                 newMaterial = new Material(usedTransparentShader);
                             }
 
-                            MeshRenderer mesh = t.gameObject.GetComponent<MeshRenderer>();
-                            Vector3 objPos = mesh.bounds.center;
+                            Vector3 objPos = meshRend.bounds.center;
 
                             GameObject cubemapGenerator = new GameObject("CubemapGenerator");
                             cubemapGenerator.transform.position = objPos;
